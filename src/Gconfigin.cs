@@ -33,7 +33,7 @@ namespace GXML
                     if (context.Request.QueryString["Gconfigkey"] != null)
                     {
                         UserName = context.Request.QueryString["Gconfigkey"];
-                        if (context.Request.QueryString["GconfigText"] != null)
+                        if (!string.IsNullOrEmpty(context.Request.QueryString["GconfigText"]))
                         {
                             UserPassWord = FormsAuthentication.HashPasswordForStoringInConfigFile(context.Request.QueryString["GconfigText"], "MD5");
                             foreach (XmlNode myNode in MyNodeList)

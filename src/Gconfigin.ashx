@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Gconfigin.cs" Class="GXML.Gconfigin" %>

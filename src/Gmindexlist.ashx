@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Gmindexlist.ashx.cs" Class="GXML.Gmindexlist" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Gmpagelist.ashx.cs" Class="GXML.Gmpagelist" %>

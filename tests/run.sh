@@ -1,0 +1,81 @@
+#!/usr/bin/env bash
+# Builds, starts a copy of src/ with start.sh on a free port, drives it over HTTP with curl,
+# stops what it started and ends with "N passed, N failed".
+set -u
+top=$(cd "$(dirname "$0")/.." && pwd)
+dotnet build "$top/src/GXML.csproj" -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
+work=$(mktemp -d)
+site=$work/site
+cp -r "$top/src" "$site"
+rm -rf "$site/obj"
+port=18080
+while (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do port=$((port + 1)); done
+bash "$top/start.sh" "$port" "$site" > "$work/start.log" 2>&1 &
+server=$!
+trap 'kill $server 2>/dev/null; wait $server 2>/dev/null; rm -rf "$work"' EXIT
+B=http://127.0.0.1:$port
+for i in $(seq 120); do
+  [ "$(curl -s -o /dev/null -w '%{http_code}' "$B/Glogin.aspx")" = 200 ] && break
+  sleep 1
+done
+
+passed=0 failed=0
+ok() { if [ "$2" = 0 ]; then passed=$((passed + 1)); echo "ok   $1"; else failed=$((failed + 1)); echo "FAIL $1"; fi; }
+# check NAME TEXT PATTERN: TEXT holds the fixed string PATTERN
+check() { case "$2" in *"$3"*) ok "$1" 0 ;; *) ok "$1" 1; echo "     wanted: $3"; echo "     got: ${2:0:400}" ;; esac; }
+# checknot NAME TEXT PATTERN: TEXT does not hold PATTERN
+checknot() { case "$2" in *"$3"*) ok "$1" 1; echo "     unwanted: $3" ;; *) ok "$1" 0 ;; esac; }
+jar=$work/jar
+get() { curl -s -b "$jar" -c "$jar" "$B/$1"; }
+# postback PAGE FIELD=VALUE...: a Web Forms postback with the page's view state
+postback() {
+  local page=$1 html vs ev; shift
+  html=$(get "$page")
+  vs=$(printf '%s' "$html" | sed -n 's/.*id="__VIEWSTATE" value="\([^"]*\)".*/\1/p')
+  ev=$(printf '%s' "$html" | sed -n 's/.*id="__EVENTVALIDATION" value="\([^"]*\)".*/\1/p')
+  local args=(--data-urlencode "__VIEWSTATE=$vs" --data-urlencode "__EVENTVALIDATION=$ev" -d Button1=1)
+  for f in "$@"; do args+=(--data-urlencode "$f"); done
+  curl -s -i -b "$jar" -c "$jar" "${args[@]}" "$B/$page"
+}
+code() { awk '$6 == "ValidateCode" { print $7 }' "$jar"; }
+# login USER PASSWORD [CODE]: a new session that fetches the captcha and logs in
+login() {
+  rm -f "$jar"
+  get ValidateCode.aspx > /dev/null
+  postback Glogin.aspx "username=$1" "password=$2" "validatecode=${3:-$(code)}"
+}
+
+echo "# captcha"
+rm -f "$jar"
+get ValidateCode.aspx > "$work/code.png"
+check "captcha is a PNG" "$(head -c 4 "$work/code.png" | od -An -c | tr -d ' ')" "211PNG"
+[[ "$(code)" =~ ^[0-9]{4}$ ]]; ok "captcha digits in cookie ValidateCode" $?
+
+echo "# login"
+check "not logged in: sent to Glogin.aspx" "$(curl -s -i "$B/Gconfig.aspx")" "Location: /Glogin.aspx"
+check "wrong code: alert" "$(login admin admin 99999)" "验证码错误"
+check "wrong password: alert" "$(login admin nope)" "密码错误"
+check "unknown user: alert" "$(login nobody admin)" "用户名不存在"
+check "empty field: alert" "$(login admin '')" "不能为空"
+check "right login: on to Gmlists.aspx" "$(login admin admin)" "Location: /Gmlists.aspx"
+check "logged in: Gmclass.aspx opens" "$(get Gmclass.aspx)" 'name="addclassname"'
+
+echo "# settings"
+check "Gconfig.aspx shows Gxml.config" "$(get Gconfig.aspx)" 'value="/App_Data"'
+postback Gconfig.aspx "TextTitle=新的网站" TextUrl=http://localhost/ TextGxmlDataPath=/App_Data TextGxmlPages=2 \
+  TextGxmlTempletPath=/templet TextGxmlTempletEncoding=utf-8 TextGxmlWritePath=/html TextGxmlWriteName=view TextGxmlWriteTypes=html > /dev/null
+check "Save writes SiteTitle into Gxml.config" "$(cat "$site/Gxml.config")" 'key="SiteTitle" value="新的网站"'
+check "Save writes GxmlPages into Gxml.config" "$(cat "$site/Gxml.config")" 'key="GxmlPages" value="2"'
+
+echo "# file list"
+mkdir -p "$site/html/picfile/image" && echo x > "$site/html/picfile/image/photo.png"
+check "dir=image lists its files" "$(get 'file_manager_json.ashx?dir=image&path=&order=name')" '"filename":"photo.png"'
+check "an unknown dir is refused" "$(get 'file_manager_json.ashx?dir=secret')" "Invalid Directory name."
+
+echo "# password"
+check "empty GconfigText: alert" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admin&GconfigText=')" "此设置不能为空"
+check "change password: done" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admin&GconfigText=s3cret')" "操作成功"
+check "new password logs in" "$(login admin s3cret)" "Location: /Gmlists.aspx"
+
+echo "$passed passed, $failed failed"
+[ "$failed" = 0 ]
