@@ -77,5 +77,23 @@ check "empty GconfigText: alert" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admi
 check "change password: done" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admin&GconfigText=s3cret')" "操作成功"
 check "new password logs in" "$(login admin s3cret)" "Location: /Gmlists.aspx"
 
+echo "# categories"
+check "empty category name: alert" "$(postback Gmclass.aspx addclassname=' ')" "分类名不能为空"
+check "add category: done" "$(postback Gmclass.aspx addclassname=新闻)" "添加分类成功"
+postback Gmclass.aspx addclassname=公告 > /dev/null
+check "class.xml holds it" "$(tr -d " \r\n" < "$site/plugin/class.xml")" "<classid>0</classid><classname>新闻</classname>"
+check "classoption.html holds it" "$(cat "$site/plugin/classoption.html")" '<option value="1">公告</option>'
+check "navigation.html holds it" "$(cat "$site/plugin/navigation.html")" '<a href="/html/0/index.html">新闻</a>'
+check "plugin.xml holds it and the navigation" "$(cat "$site/plugin/plugin.xml")" '<pluginPath>plugin/class1.html</pluginPath><pluginLabel>$分类1$</pluginLabel>'
+check "plugin.xml keeps plugin.html" "$(cat "$site/plugin/plugin.xml")" '<pluginLabel>$分类导航$</pluginLabel>'
+[ -f "$site/App_Data/XmlData1.xml" ]; ok "its XmlData file exists" $?
+check "rename category: done" "$(curl -s -b "$jar" --data-urlencode classname=要闻 "$B/Gconfigin.ashx?a=editclass&classoid=0")" "分类修改成功"
+check "class.xml shows the new name" "$(cat "$site/plugin/class.xml")" "<classname>要闻</classname>"
+check "navigation.html shows the new name" "$(cat "$site/plugin/navigation.html")" '>要闻</a>'
+check "Gmclasslist.aspx lists it" "$(get Gmclasslist.aspx)" "value='要闻'"
+check "delete category: done" "$(get 'Gconfigin.ashx?a=delclass&classoid=1')" "删除分类成功"
+checknot "gone from class.xml" "$(cat "$site/plugin/class.xml")" "公告"
+checknot "gone from navigation.html" "$(cat "$site/plugin/navigation.html")" "公告"
+
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]

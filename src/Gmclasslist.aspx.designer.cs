@@ -1,0 +1,7 @@
+namespace GXML
+{
+    public partial class Gmclasslist
+    {
+        protected global::System.Web.UI.WebControls.Label Label1;
+    }
+}
