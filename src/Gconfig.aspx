@@ -6,7 +6,7 @@
     <title>网站设置</title>
 </head>
 <body>
-    <p><a href="Gmlists.aspx">文章列表</a> | <a href="Gmclass.aspx">添加分类</a> | <a href="Gmclasslist.aspx">分类管理</a> | <a href="Gconfig.aspx">网站设置</a></p>
+    <p><a href="Gmlists.aspx">文章列表</a> | <a href="Gmaddxml.aspx">添加文章</a> | <a href="Gmclass.aspx">添加分类</a> | <a href="Gmclasslist.aspx">分类管理</a> | <a href="Gdiyins.aspx">调用管理</a> | <a href="Gconfig.aspx">网站设置</a></p>
     <form id="form1" runat="server">
         <h3>网站设置</h3>
         <p>网站名称：<asp:TextBox ID="TextTitle" runat="server" /></p>

@@ -6,7 +6,7 @@
     <title>修改文章</title>
 </head>
 <body>
-    <p><a href="Gmlists.aspx">文章列表</a> | <a href="Gmclass.aspx">添加分类</a> | <a href="Gmclasslist.aspx">分类管理</a> | <a href="Gconfig.aspx">网站设置</a></p>
+    <p><a href="Gmlists.aspx">文章列表</a> | <a href="Gmaddxml.aspx">添加文章</a> | <a href="Gmclass.aspx">添加分类</a> | <a href="Gmclasslist.aspx">分类管理</a> | <a href="Gdiyins.aspx">调用管理</a> | <a href="Gconfig.aspx">网站设置</a></p>
     <form id="form" runat="server">
         <h3>修改文章</h3>
         <p>标题：<asp:TextBox ID="addtitle" runat="server" /></p>

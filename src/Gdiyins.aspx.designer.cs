@@ -1,0 +1,7 @@
+namespace GXML
+{
+    public partial class Gdiyins
+    {
+        protected global::System.Web.UI.WebControls.Label Label1;
+    }
+}
