@@ -9,9 +9,6 @@ namespace GXML
 {
     public partial class Glogin : System.Web.UI.Page
     {
-        protected void Page_Load(object sender, EventArgs e)
-        {
-        }
         protected void Button1_Click(object sender, EventArgs e)
         {
             if (string.IsNullOrEmpty(username.Text.Trim()) || string.IsNullOrEmpty(password.Text) || string.IsNullOrEmpty(validatecode.Text.Trim()))

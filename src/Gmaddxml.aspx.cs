@@ -47,18 +47,16 @@ namespace GXML
             //文章ID为最后一篇文章ID加1
             XmlNode last = objXMLDoc.DocumentElement.LastChild;
             string id = last != null ? Convert.ToString(Convert.ToUInt32(last["id"].InnerText) + 1) : "0";
-            string[] names = { "id", "title", "author", "description", "image", "pubDate" };
-            string[] values = { id, this.addtitle.Text.Trim(), this.addauthor.Text.Trim(), this.addcontent.Value, this.imageurl.Text.Trim(), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
             XmlElement item = objXMLDoc.CreateElement("item");
+            item.AppendChild(objXMLDoc.CreateElement("id")).InnerText = id;
+            //标题、作者、内容和图片用CDATA保存，与修改文章相同
+            string[] names = { "title", "author", "description", "image" };
+            string[] values = { this.addtitle.Text.Trim(), this.addauthor.Text.Trim(), this.addcontent.Value, this.imageurl.Text.Trim() };
             for (int i = 0; i < names.Length; i++)
             {
-                XmlElement node = objXMLDoc.CreateElement(names[i]);
-                if (i == 0 || i == names.Length - 1)
-                    node.InnerText = values[i];
-                else
-                    node.AppendChild(objXMLDoc.CreateCDataSection(values[i]));
-                item.AppendChild(node);
+                item.AppendChild(objXMLDoc.CreateElement(names[i])).AppendChild(objXMLDoc.CreateCDataSection(values[i]));
             }
+            item.AppendChild(objXMLDoc.CreateElement("pubDate")).InnerText = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             objXMLDoc.DocumentElement.AppendChild(item);
             objXMLDoc.Save(Server.MapPath(xmlPath));
 
