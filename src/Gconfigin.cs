@@ -30,7 +30,7 @@ namespace GXML
                     XmlDocument MyDocument = new XmlDocument();
                     MyDocument.Load(XmlCfg);
                     XmlNodeList MyNodeList = MyDocument.SelectNodes("/appSettings/add");
-                    if (context.Request.QueryString["Gconfigkey"] != null)
+                    if (context.Request.QueryString["Gconfigkey"] != null && context.Request.QueryString["Gconfigkey"] == (string)context.Session["Username"])
                     {
                         UserName = context.Request.QueryString["Gconfigkey"];
                         if (!string.IsNullOrEmpty(context.Request.QueryString["GconfigText"]))
@@ -62,6 +62,7 @@ namespace GXML
                         MyDocument.Load(context.Server.MapPath("plugin/class.xml"));
                         XmlNodeList MyNodeList = MyDocument.SelectNodes("classes/class[classid=" + XPathLiteral(context.Request.QueryString["classoid"]) + "]");
                         XmlNode MyNode = MyNodeList.Item(0);
+                        if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode["classname"].InnerText = context.Request.Form["classname"];
                         MyDocument.Save(context.Server.MapPath("plugin/class.xml"));
                         String GxmlDataPath = ConfigurationManager.AppSettings["GxmlDataPath"].ToString();
@@ -80,7 +81,7 @@ namespace GXML
                         {
                             navigation.Append("<li><a href=\"" + GxmlWritePath + MyNode2.SelectSingleNode("classid").InnerText + "/index." + GxmlWriteTypes + "\">" + MyNode2.SelectSingleNode("classname").InnerText + "</a></li>");
                             classoption.Append("<option value=\"" + MyNode2.SelectSingleNode("classid").InnerText + "\">" + MyNode2.SelectSingleNode("classname").InnerText + "</option>");
-                            classs.Append("<plugin><pluginName>" + MyNode2.SelectSingleNode("classname").InnerText + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
+                            classs.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(MyNode2.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/classoption.html"), "<select name=\"classs\" id=\"classs\"><option value=\"\">请选择分类</option>" + classoption.ToString() + "</select>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), "" + navigation.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
@@ -98,6 +99,7 @@ namespace GXML
                         MyDocument.Load(context.Server.MapPath("plugin/class.xml"));
                         XmlNodeList MyNodeList = MyDocument.SelectNodes("classes/class[classid=" + XPathLiteral(context.Request.QueryString["classoid"]) + "]");
                         XmlNode MyNode = MyNodeList.Item(0);
+                        if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode.ParentNode.RemoveChild(MyNode);
                         MyDocument.Save(context.Server.MapPath("plugin/class.xml"));
                         String GxmlDataPath = ConfigurationManager.AppSettings["GxmlDataPath"].ToString();
@@ -116,7 +118,7 @@ namespace GXML
                         {
                             navigation.Append("<li><a href=\"" + GxmlWritePath + MyNode2.SelectSingleNode("classid").InnerText + "/index." + GxmlWriteTypes + "\">" + MyNode2.SelectSingleNode("classname").InnerText + "</a></li>");
                             classoption.Append("<option value=\"" + MyNode2.SelectSingleNode("classid").InnerText + "\">" + MyNode2.SelectSingleNode("classname").InnerText + "</option>");
-                            classs.Append("<plugin><pluginName>" + MyNode2.SelectSingleNode("classname").InnerText + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
+                            classs.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(MyNode2.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/classoption.html"), "<select name=\"classs\" id=\"classs\"><option value=\"\">请选择分类</option>" + classoption.ToString() + "</select>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), "" + navigation.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
@@ -144,10 +146,11 @@ namespace GXML
                         MyDocument.Load(context.Server.MapPath(GxmlDataPath));
                         XmlNodeList MyNodeList = MyDocument.SelectNodes("channel/item[id=" + XPathLiteral(context.Request.QueryString["aid"]) + "]");
                         XmlNode MyNode = MyNodeList.Item(0);
+                        if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode.ParentNode.RemoveChild(MyNode);
                         MyDocument.Save(context.Server.MapPath(GxmlDataPath));
                         System.IO.File.Delete(context.Server.MapPath(GxmlWritePath + "/" + GxmlWriteName + context.Request.QueryString["aid"] + "." + GxmlWriteTypes));
-                        context.Response.Write("<script>alert('删除文章成功!');window.location.href ='Gmlists.aspx?classid=" + context.Request.QueryString["classid"] + "&page=" + context.Request.QueryString["page"] + "'</script>");
+                        context.Response.Write("<script>alert('删除文章成功!');window.location.href ='Gmlists.aspx?classid=" + HttpUtility.JavaScriptStringEncode(context.Request.QueryString["classid"]) + "&page=" + HttpUtility.JavaScriptStringEncode(context.Request.QueryString["page"]) + "'</script>");
                     }
                 }
                 else if (context.Request.QueryString["a"] == "editdiyin")
@@ -158,6 +161,7 @@ namespace GXML
                         MyDocument.Load(context.Server.MapPath("plugin/diyin.xml"));
                         XmlNodeList MyNodeList = MyDocument.SelectNodes("diyins/diyin[diyinid=" + XPathLiteral(context.Request.QueryString["diyinid"]) + "]");
                         XmlNode MyNode = MyNodeList.Item(0);
+                        if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode["TempletPath"].InnerText = context.Request.Form["TempletPath"];
                         MyNode["classid"].InnerText = context.Request.Form["classid"];
                         MyNode["StarNodes"].InnerText = context.Request.Form["StarNodes"];
@@ -192,6 +196,7 @@ namespace GXML
                         MyDocument.Load(context.Server.MapPath("plugin/diyin.xml"));
                         XmlNodeList MyNodeList = MyDocument.SelectNodes("diyins/diyin[diyinid=" + XPathLiteral(context.Request.QueryString["diyinid"]) + "]");
                         XmlNode MyNode = MyNodeList.Item(0);
+                        if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode.ParentNode.RemoveChild(MyNode);
                         MyDocument.Save(context.Server.MapPath("plugin/diyin.xml"));
                         String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();

@@ -75,7 +75,7 @@ namespace GXML
                     sbTempletPath.Append("<li><a href=\"" + gxmlWritePath + xn.SelectSingleNode("classid").InnerText + "/index." + gxmlWriteTypes + "\">" + xn.SelectSingleNode("classname").InnerText + "</a></li>");
 
                     //文章列表菜单
-                    sbWritePath.Append("<plugin><pluginName>" + xn.SelectSingleNode("classname").InnerText + "</pluginName><pluginPath>plugin/class" + xn.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + xn.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
+                    sbWritePath.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(xn.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + xn.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + xn.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
 
                     // 第一列为文章分类--结果集option
                     sbGxmlClassOption.Append("<option value=\"" + xn.SelectSingleNode("classid").InnerText + "\">" + xn.SelectSingleNode("classname").InnerText + "</option>");

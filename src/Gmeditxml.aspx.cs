@@ -35,6 +35,7 @@ namespace GXML
                         objXMLDoc.Load(Server.MapPath(xmlPath));//加载XML文档
                         XmlNodeList objXMLNL = objXMLDoc.SelectNodes("channel/item[id=" + XPathLiteral(Request.QueryString["aid"]) + "]");
                         XmlNode theXN = objXMLNL.Item(0);
+                        if (theXN == null) { Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         this.addauthor.Text = theXN["author"].InnerText;
                         this.addtitle.Text = theXN["title"].InnerText;
                         this.addcontent.Value = theXN["description"].InnerText;
@@ -60,6 +61,7 @@ namespace GXML
             objXMLDoc.Load(Server.MapPath(xmlPath));//加载XML文档
             XmlNodeList objXMLNL = objXMLDoc.SelectNodes("channel/item[id=" + XPathLiteral(Request.QueryString["aid"]) + "]");
             XmlNode theXN = objXMLNL.Item(0);
+            if (theXN == null) { Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
             theXN["author"].InnerText = "";
             theXN["author"].AppendChild(objXMLDoc.CreateCDataSection(this.addauthor.Text.Trim()));
             theXN["title"].InnerText = "";
@@ -78,7 +80,7 @@ namespace GXML
                 theXN["description"].AppendChild(xmlcdtaviewcontent);
                 objXMLDoc.Save(Server.MapPath(xmlPath));
 
-                Response.Write("<script>alert('文章修改成功!');window.location.href ='Gmindexlist.ashx?page=" + Request.QueryString["page"] + "&classs=" + Request.QueryString["classid"] + "'</script>");
+                Response.Write("<script>alert('文章修改成功!');window.location.href ='Gmindexlist.ashx?page=" + HttpUtility.JavaScriptStringEncode(Request.QueryString["page"]) + "&classs=" + HttpUtility.JavaScriptStringEncode(Request.QueryString["classid"]) + "'</script>");
 
             }
             

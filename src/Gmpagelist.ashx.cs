@@ -103,7 +103,7 @@ namespace GXML
                     XmlNodeList xnl = root.ChildNodes;
                     int rows = xnl.Count;
                     int istrConfigRows = System.Convert.ToInt32(ConfigurationManager.AppSettings["GxmlPages"].ToString());//文章每页设置
-                    if (istrConfigRows > rows)
+                    if (istrConfigRows > rows && rows > 0)
                     {
                         istrConfigRows = rows;
                     }

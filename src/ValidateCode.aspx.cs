@@ -79,7 +79,7 @@ namespace GXML
             // 输出不同字体和颜色的验证码字符
             for (int int_index = 0; int_index < checkCode.Length; int_index++)
             {
-                int int_fontindex = newRandom.Next(fonts.Length - 1);//随机选择字体
+                int int_fontindex = newRandom.Next(fonts.Length);//随机选择字体
                 string str_char = checkCode.Substring(int_index, 1);//使用的字符来至随机字符串
                 Brush newBrush = new SolidBrush(GetRandomColor());
                 Point thePos = new Point(int_index * letterWidth + 1 + newRandom.Next(3), 1 + newRandom.Next(3));//随机位置

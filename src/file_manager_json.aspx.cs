@@ -129,8 +129,8 @@ namespace GXML
                     hash["is_dir"] = false;
                     hash["has_file"] = false;
                     hash["filesize"] = file.Length;
-                    hash["is_photo"] = (Array.IndexOf(ext_name.Split(','), file.Extension.Substring(1).ToLower()) >= 0);
-                    hash["filetype"] = file.Extension.Substring(1);
+                    hash["is_photo"] = (Array.IndexOf(ext_name.Split(','), file.Extension.TrimStart('.').ToLower()) >= 0);
+                    hash["filetype"] = file.Extension.TrimStart('.');
                     hash["filename"] = file.Name;
                     hash["datetime"] = file.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss");
                     dirFileList.Add(hash);

@@ -76,10 +76,14 @@ check "a saved setting counts after a restart" "$(get Gconfig.aspx)" 'value="新
 echo "# file list"
 mkdir -p "$site/html/picfile/image" && echo x > "$site/html/picfile/image/photo.png"
 check "dir=image lists its files" "$(get 'file_manager_json.ashx?dir=image&path=&order=name')" '"filename":"photo.png"'
+echo x > "$site/html/picfile/image/README"
+check "a file with no extension is listed" "$(get 'file_manager_json.ashx?dir=image&path=&order=name')" '"filename":"README"'
 check "an unknown dir is refused" "$(get 'file_manager_json.ashx?dir=secret')" "Invalid Directory name."
 
 echo "# password"
 check "empty GconfigText: alert" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admin&GconfigText=')" "此设置不能为空"
+get 'Gconfigin.ashx?a=config&Gconfigkey=GxmlDataPath&GconfigText=x' > /dev/null
+check "a key other than the user's own is kept" "$(cat "$site/Gxml.config")" 'key="GxmlDataPath" value="/App_Data"'
 check "change password: done" "$(get 'Gconfigin.ashx?a=config&Gconfigkey=admin&GconfigText=s3cret')" "操作成功"
 check "new password logs in" "$(login admin s3cret)" "Location: /Gmlists.aspx"
 
@@ -100,6 +104,11 @@ check "Gmclasslist.aspx lists it" "$(get Gmclasslist.aspx)" "value='要闻'"
 check "delete category: done" "$(get 'Gconfigin.ashx?a=delclass&classoid=1')" "删除分类成功"
 checknot "gone from class.xml" "$(cat "$site/plugin/class.xml")" "公告"
 checknot "gone from navigation.html" "$(cat "$site/plugin/navigation.html")" "公告"
+postback Gmclass.aspx "addclassname=图&文" > /dev/null
+check "a name with & is escaped in plugin.xml" "$(cat "$site/plugin/plugin.xml")" "<pluginName>图&amp;文</pluginName>"
+check "an empty category's index is written" "$(get 'Gmpagelist.ashx?classs=1')" "/html/1/index.html<br />"
+curl -s -b "$jar" --data-urlencode "classname=图<文" "$B/Gconfigin.ashx?a=editclass&classoid=1" > /dev/null
+check "a new name with < is escaped in plugin.xml" "$(cat "$site/plugin/plugin.xml")" "<pluginName>图&lt;文</pluginName>"
 
 echo "# articles"
 data=$site/App_Data/XmlData0.xml
@@ -119,6 +128,7 @@ check "list Page=1: the oldest" "$(get 'Gmlists.aspx?classid=0&Page=1')" ">文�
 check "edit: the article is loaded" "$(get 'Gmeditxml.aspx?aid=1&page=1&classid=0')" 'value="文章二"'
 edited=$(postback 'Gmeditxml.aspx?aid=1&page=1&classid=0' addtitle=改过的文章 addauthor=作者 "addcontent=<p>新的正文</p>" imageurl=)
 check "edit: done" "$edited" "文章修改成功"
+check "edit: a quote in page stays inside the script's string" "$(postback 'Gmeditxml.aspx?aid=1&page=1%27&classid=0' addtitle=改过的文章 addauthor=作者 "addcontent=<p>新的正文</p>" imageurl=)" "page=1\u0027&classs=0'"
 check "edit: XmlData file holds the new title and content" "$(flat "$data")" "<id>1</id><title><![CDATA[改过的文章]]></title><author><![CDATA[作者]]></author><description><![CDATA[<p>新的正文</p>]]>"
 follow "$edited" > /dev/null
 check "after editing, its page is written" "$(cat "$site/html/0/view1.html" 2>&1)" "改过的文章"
@@ -146,6 +156,7 @@ echo "# deleting"
 check "delete article: done" "$(get 'Gconfigin.ashx?a=delaxml&classid=0&aid=2&page=0')" "删除文章成功"
 checknot "gone from the XmlData file" "$(flat "$data")" "<id>2</id>"
 [ ! -e "$site/html/0/view2.html" ]; ok "its written page is removed" $?
+check "delete article: a quote in page stays inside the script's string" "$(get 'Gconfigin.ashx?a=delaxml&classid=0&aid=0&page=0%27')" "page=0\u0027'"
 check "delete block: done" "$(get 'Gconfigin.ashx?a=deldiyin&diyinid=0')" "删除成功"
 checknot "gone from diyin.xml" "$(cat "$site/plugin/diyin.xml")" "<diyinid>0</diyinid>"
 checknot "gone from diyins.html" "$(cat "$site/plugin/diyins.html")" '$最新文章$'
