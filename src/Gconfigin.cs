@@ -30,7 +30,7 @@ namespace GXML
                     XmlDocument MyDocument = new XmlDocument();
                     MyDocument.Load(XmlCfg);
                     XmlNodeList MyNodeList = MyDocument.SelectNodes("/appSettings/add");
-                    if (context.Request.QueryString["Gconfigkey"] != null && context.Request.QueryString["Gconfigkey"] == (string)context.Session["Username"])
+                    if (context.Request.QueryString["Gconfigkey"] == (string)context.Session["Username"])
                     {
                         UserName = context.Request.QueryString["Gconfigkey"];
                         if (!string.IsNullOrEmpty(context.Request.QueryString["GconfigText"]))
