@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml;
 using System.Configuration;
-using GXML;
 
 namespace GXML
 {
@@ -39,9 +38,9 @@ namespace GXML
                 XmlElement xe3 = xml.CreateElement("classname");
 
                 //制作一个分类ID
-                string qndh = ReturnCount();  //id
+                string newClassId = ReturnCount();  //id
                 //添加内容
-                xe2.InnerText = qndh;
+                xe2.InnerText = newClassId;
                 xe3.InnerText = addclassname.Text.Trim(); //分类名称
 
                 //添加到子节点  
@@ -60,8 +59,8 @@ namespace GXML
                 string gxmlWritePath = ConfigurationManager.AppSettings["GxmlWritePath"].ToString() + "/" ;
                 string gxmlWriteTypes = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString();
                    
-                StringBuilder sbTempletPath = new StringBuilder("");// 模板路径构造器
-                StringBuilder sbWritePath = new StringBuilder("");// 写入路径构造器
+                StringBuilder sbNavigation = new StringBuilder("");// 分类导航构造器
+                StringBuilder sbClassPlugins = new StringBuilder("");// 分类插件构造器
                 StringBuilder sbGxmlClassOption = new StringBuilder("");// select对应option构造器                 
                 
                 //生成标签
@@ -72,10 +71,10 @@ namespace GXML
                 {
 
                     // 第一列为文章分类--navigation.html
-                    sbTempletPath.Append("<li><a href=\"" + gxmlWritePath + xn.SelectSingleNode("classid").InnerText + "/index." + gxmlWriteTypes + "\">" + xn.SelectSingleNode("classname").InnerText + "</a></li>");
+                    sbNavigation.Append("<li><a href=\"" + gxmlWritePath + xn.SelectSingleNode("classid").InnerText + "/index." + gxmlWriteTypes + "\">" + xn.SelectSingleNode("classname").InnerText + "</a></li>");
 
                     //文章列表菜单
-                    sbWritePath.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(xn.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + xn.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + xn.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
+                    sbClassPlugins.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(xn.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + xn.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + xn.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
 
                     // 第一列为文章分类--结果集option
                     sbGxmlClassOption.Append("<option value=\"" + xn.SelectSingleNode("classid").InnerText + "\">" + xn.SelectSingleNode("classname").InnerText + "</option>");
@@ -84,9 +83,9 @@ namespace GXML
                 // 第二列为文章分类--存储
                 System.IO.File.WriteAllText(Server.MapPath("plugin/classoption.html"), "<select name=\"classs\" id=\"classs\"><option value=\"\">请选择分类</option>" + sbGxmlClassOption.ToString() + "</select>", System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
                 // 第一列为文章分类--存储
-                System.IO.File.WriteAllText(Server.MapPath("plugin/navigation.html"), sbTempletPath.ToString(), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
+                System.IO.File.WriteAllText(Server.MapPath("plugin/navigation.html"), sbNavigation.ToString(), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
                 // 三列为文章分类--存储
-                System.IO.File.WriteAllText(Server.MapPath("plugin/classs.html"), sbWritePath.ToString(), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
+                System.IO.File.WriteAllText(Server.MapPath("plugin/classs.html"), sbClassPlugins.ToString(), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
                 // 文件内容字符串，编码为UTF-8的内容
                 // 在文章插入文件列表中的,进行替换!
                 string plugPath = Server.MapPath("plugin/plugin.xml");
@@ -100,7 +99,7 @@ namespace GXML
                     System.IO.Directory.CreateDirectory(Server.MapPath(gxmlDataPath));
                 }
                 String textAdd = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><channel></channel>";
-                System.IO.File.WriteAllText(Server.MapPath(gxmlDataPath +"/XmlData"+qndh+".xml"), textAdd, System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
+                System.IO.File.WriteAllText(Server.MapPath(gxmlDataPath +"/XmlData"+newClassId+".xml"), textAdd, System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
                 
                 //返回信息
                 Response.Write("<script>alert('添加分类成功!');window.location.href ='Gmclasslist.aspx'</script>");   
