@@ -36,13 +36,13 @@ namespace GXML
                     string istrSaveFileName = ConfigurationManager.AppSettings["GxmlWriteName"].ToString();//生成文件名称
                     string istrSaveFileEx = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString() ;//生成文件扩展名
                     StringBuilder istrData = new StringBuilder(File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/index.html"), Encoding.GetEncoding(istrTempleteEncoding)));
-                    StringBuilder preciseData = new StringBuilder(File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/list.html"), Encoding.GetEncoding(istrTempleteEncoding)));
+                    StringBuilder listData = new StringBuilder(File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/list.html"), Encoding.GetEncoding(istrTempleteEncoding)));
                     StringBuilder viewData = new StringBuilder(File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/view.html"), Encoding.GetEncoding(istrTempleteEncoding)));
                     int pid;
                     int pNum;
                     string pagestr = "";
-                    int idid;
-                    int ididEnd;
+                    int indexRowB;
+                    int indexRowE;
                     string pidstr;
                     if (!File.Exists(context.Server.MapPath(istrSrcFile)))
                     {
@@ -52,7 +52,7 @@ namespace GXML
                     {
                         Directory.CreateDirectory(context.Server.MapPath(istrHtmlDir));//生成目录
                     }
-                    string ipreciseStr = File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/lists.html"), Encoding.GetEncoding(istrTempleteEncoding));
+                    string listItemStr = File.ReadAllText(context.Server.MapPath(istrTempleteDir + "/lists.html"), Encoding.GetEncoding(istrTempleteEncoding));
 					XmlDocument myxml = new XmlDocument();
                         myxml.Load(context.Server.MapPath("plugin/plugin.xml"));
                         XmlNode myroot1 = myxml.SelectSingleNode("plugins");
@@ -75,22 +75,22 @@ namespace GXML
                     {
                         if (xn.SelectSingleNode("classid").InnerText == context.Request.QueryString["classs"])
                         {
-                            preciseData.Replace("$分类名称$", xn.SelectSingleNode("classname").InnerText);
+                            listData.Replace("$分类名称$", xn.SelectSingleNode("classname").InnerText);
                             viewData.Replace("$分类名称$", xn.SelectSingleNode("classname").InnerText);
                         }
 
                     }
                     if (File.Exists(context.Server.MapPath("plugin/class/" + context.Request.QueryString["classs"] + "data.html")))
                     {
-                        preciseData.Replace("$分类数据$", File.ReadAllText(context.Server.MapPath("plugin/class/" + context.Request.QueryString["classs"] + "data.html"), Encoding.GetEncoding(istrTempleteEncoding)));
+                        listData.Replace("$分类数据$", File.ReadAllText(context.Server.MapPath("plugin/class/" + context.Request.QueryString["classs"] + "data.html"), Encoding.GetEncoding(istrTempleteEncoding)));
                         viewData.Replace("$分类数据$", File.ReadAllText(context.Server.MapPath("plugin/class/" + context.Request.QueryString["classs"] + "data.html"), Encoding.GetEncoding(istrTempleteEncoding)));
                     }
                     else
                     {
-                        preciseData.Replace("$分类数据$", "");
+                        listData.Replace("$分类数据$", "");
                         viewData.Replace("$分类数据$", "");
                     }
-                    preciseData.Replace("$分类ID$", context.Request.QueryString["classs"]);
+                    listData.Replace("$分类ID$", context.Request.QueryString["classs"]);
                     viewData.Replace("$分类ID$", context.Request.QueryString["classs"]);
                     string viewString = viewData.ToString();
                     
@@ -157,27 +157,27 @@ namespace GXML
                         {
                             if (xn.SelectSingleNode("image").InnerText == "")
                             { 
-							allhtmltourl.Insert(0, ipreciseStr.Replace("$文章列表%标题$", "<a href=" + "\"" + istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\"" + " target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", "").Replace("$文章列表%图片img$", "").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
+							allhtmltourl.Insert(0, listItemStr.Replace("$文章列表%标题$", "<a href=\"" + istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\" target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", "").Replace("$文章列表%图片img$", "").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
 							}
                             else
-                            { allhtmltourl.Insert(0, ipreciseStr.Replace("$文章列表%标题$", "<a href=" + "\"" + istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\"" + " target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", xn.SelectSingleNode("image").InnerText).Replace("$文章列表%图片img$", "<img alt=\""+ xn.SelectSingleNode("title").InnerText +"\" src=\""+ xn.SelectSingleNode("image").InnerText+"\">").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
+                            { allhtmltourl.Insert(0, listItemStr.Replace("$文章列表%标题$", "<a href=\"" + istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\" target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", xn.SelectSingleNode("image").InnerText).Replace("$文章列表%图片img$", "<img alt=\""+ xn.SelectSingleNode("title").InnerText +"\" src=\""+ xn.SelectSingleNode("image").InnerText+"\">").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
 							}
                             File.WriteAllText(context.Server.MapPath(istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx), viewString.Replace("$文章ID$", xn.SelectSingleNode("id").InnerText).Replace("$文章标题$", xn.SelectSingleNode("title").InnerText).Replace("$文章作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章图片$", xn.SelectSingleNode("image").InnerText).Replace("$程序版本$", "<a href=\"http://www.gxml.example/\">GXML</a>").Replace("$文章内容$", xn.SelectSingleNode("description").InnerText), Encoding.GetEncoding(istrTempleteEncoding));
                             firstpage.Append(istrHtmlDir + "/" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "<br />");
 						  }
                         if (!(pid > 0))
                         {
-                             idid = (pNum - 1) * istrConfigRows;
-                             ididEnd = pNum * istrConfigRows - 1;
+                             indexRowB = (pNum - 1) * istrConfigRows;
+                             indexRowE = pNum * istrConfigRows - 1;
                             
-                            if (i >= idid && i <= ididEnd)
+                            if (i >= indexRowB && i <= indexRowE)
                             {
                                 if (xn.SelectSingleNode("image").InnerText == "")
                                 {
-                                    allhtml.Insert(0, ipreciseStr.Replace("$文章列表%标题$", "<a href=" + "\"" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\"" + " target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", "").Replace("$文章列表%图片img$", "").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
+                                    allhtml.Insert(0, listItemStr.Replace("$文章列表%标题$", "<a href=\"" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\" target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", "").Replace("$文章列表%图片img$", "").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
                                 }
                                 else
-                                { allhtml.Insert(0, ipreciseStr.Replace("$文章列表%标题$", "<a href=" + "\"" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\"" + " target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", xn.SelectSingleNode("image").InnerText).Replace("$文章列表%图片img$", "<img alt=\"" + xn.SelectSingleNode("title").InnerText + "\" src=\"" + xn.SelectSingleNode("image").InnerText + "\">").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
+                                { allhtml.Insert(0, listItemStr.Replace("$文章列表%标题$", "<a href=\"" + istrSaveFileName + xn.SelectSingleNode("id").InnerText + "." + istrSaveFileEx + "\" target='_blank'>" + xn.SelectSingleNode("title").InnerText + "</a>").Replace("$文章列表%作者$", xn.SelectSingleNode("author").InnerText).Replace("$文章列表%图片$", xn.SelectSingleNode("image").InnerText).Replace("$文章列表%图片img$", "<img alt=\"" + xn.SelectSingleNode("title").InnerText + "\" src=\"" + xn.SelectSingleNode("image").InnerText + "\">").Replace("$文章列表%日期$", xn.SelectSingleNode("pubDate").InnerText).Replace("$文章列表%内容$", this.getTdText(ParseTags(xn.SelectSingleNode("description").InnerText), 225)));
                                 }
                             }
                         }
@@ -185,12 +185,12 @@ namespace GXML
 
                     }
                     
-                if(!(preciseData.ToString().IndexOf("$程序版本$") < 0 ))
+                if(!(listData.ToString().IndexOf("$程序版本$") < 0 ))
                 {
 					 istrData.Replace("$程序版本$", "<a href=\"http://www.gxml.example/\" target='_blank'>GXML</a>");
                 if (!(pid > 0))
-                { preciseData.Replace("$文章列表$", allhtml.ToString()).Replace("$列表分页$", pagestr).Replace("$程序版本$", "<a href=\"http://www.gxml.example/\" target='_blank'>GXML</a>"); }
-                else{ preciseData.Replace("$文章列表$", allhtmltourl.ToString()).Replace("$列表分页$", pagestr).Replace("$程序版本$", "<a href=\"http://www.gxml.example/\" target='_blank'>GXML</a>"); }
+                { listData.Replace("$文章列表$", allhtml.ToString()).Replace("$列表分页$", pagestr).Replace("$程序版本$", "<a href=\"http://www.gxml.example/\" target='_blank'>GXML</a>"); }
+                else{ listData.Replace("$文章列表$", allhtmltourl.ToString()).Replace("$列表分页$", pagestr).Replace("$程序版本$", "<a href=\"http://www.gxml.example/\" target='_blank'>GXML</a>"); }
                
                 File.WriteAllText(context.Server.MapPath("plugin/class" + context.Request.QueryString["classs"] + ".html"), allhtmltourl.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
                 myxml.Load(context.Server.MapPath("plugin/plugin.xml"));
@@ -201,12 +201,12 @@ namespace GXML
                         if (File.Exists(context.Server.MapPath(xn.SelectSingleNode("pluginPath").InnerText)))
                         {
                             istrData.Replace(xn.SelectSingleNode("pluginLabel").InnerText, File.ReadAllText(context.Server.MapPath(xn.SelectSingleNode("pluginPath").InnerText), Encoding.GetEncoding(istrTempleteEncoding)));
-                            preciseData.Replace(xn.SelectSingleNode("pluginLabel").InnerText, File.ReadAllText(context.Server.MapPath(xn.SelectSingleNode("pluginPath").InnerText), Encoding.GetEncoding(istrTempleteEncoding)));
+                            listData.Replace(xn.SelectSingleNode("pluginLabel").InnerText, File.ReadAllText(context.Server.MapPath(xn.SelectSingleNode("pluginPath").InnerText), Encoding.GetEncoding(istrTempleteEncoding)));
                           
                         }
 
                     }
-                    preciseData.Replace("<li><a href=\"" + istrHtmlDir + "/index." + istrSaveFileEx + "\">", "<li class=\"selected\"><a href=\"" + istrHtmlDir + "/index." + istrSaveFileEx + "\">");
+                    listData.Replace("<li><a href=\"" + istrHtmlDir + "/index." + istrSaveFileEx + "\">", "<li class=\"selected\"><a href=\"" + istrHtmlDir + "/index." + istrSaveFileEx + "\">");
                     if (!(pid > pNum || pid <= 0))
                     {
                         pidstr = "index" + pid;
@@ -215,11 +215,11 @@ namespace GXML
                         File.WriteAllText(context.Server.MapPath("/" + pidstr + "." + istrSaveFileEx), istrData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
                         context.Response.Write( "/" + pidstr + "." + istrSaveFileEx + "<br />");
                     }
-                File.WriteAllText(context.Server.MapPath( istrHtmlDir +"/"+ pidstr + "." + istrSaveFileEx), preciseData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
+                File.WriteAllText(context.Server.MapPath( istrHtmlDir +"/"+ pidstr + "." + istrSaveFileEx), listData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
                 context.Response.Write(istrHtmlDir +"/"+ pidstr + "." + istrSaveFileEx + "<br />");
                 if (!(pid > 0))
                 {
-                    File.WriteAllText(context.Server.MapPath(istrHtmlDir + "/index" + pNum + "." + istrSaveFileEx), preciseData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
+                    File.WriteAllText(context.Server.MapPath(istrHtmlDir + "/index" + pNum + "." + istrSaveFileEx), listData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
                     File.WriteAllText(context.Server.MapPath(istrHtmlDir + "/index" + (pNum + 1) + "." + istrSaveFileEx), istrData.ToString(), Encoding.GetEncoding(istrTempleteEncoding));
                     context.Response.Write(istrHtmlDir + "/index" + pNum + "." + istrSaveFileEx + "<br />");
                     context.Response.Write(firstpage);
