@@ -46,16 +46,16 @@ namespace GXML
                         {
 
                             string GxmlAllText = System.IO.File.ReadAllText(context.Server.MapPath(GxmlXmlNode.SelectSingleNode("TempletPath").InnerText), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
-                            //10.6日读取不同数据目录
+                            //读取该分类的数据文件
                             GxmlDoc.Load(context.Server.MapPath(gxmlDataPath + GxmlXmlNode.SelectSingleNode("classid").InnerText + ".xml"));//读取该分类下的数据
                             XmlNode root = GxmlDoc.SelectSingleNode("channel");//查找<channel>
                             XmlNodeList xnl = root.ChildNodes;//获取channel的所有子节点
                             // 从文件尾部开始读
-                            int day = xnl.Count - 1;
+                            int lastIndex = xnl.Count - 1;
                             // 开始位置（System.Int32.Parse在将数字的字符串表示形式转换为它的等效 32 位有符号整数。
-                            int top = day - int.Parse(GxmlXmlNode.SelectSingleNode("StarNodes").InnerText);
+                            int top = lastIndex - int.Parse(GxmlXmlNode.SelectSingleNode("StarNodes").InnerText);
                             //结束位置
-                            int bottom = day - int.Parse(GxmlXmlNode.SelectSingleNode("EndNodes").InnerText);
+                            int bottom = lastIndex - int.Parse(GxmlXmlNode.SelectSingleNode("EndNodes").InnerText);
                             // 标题字符长度
                             int intTitle = int.Parse(GxmlXmlNode.SelectSingleNode("Tnumber").InnerText);
                             if (!(intTitle > 1))
@@ -69,13 +69,13 @@ namespace GXML
                             }
 
                             //计数用
-                            int intGxml = 0;
+                            int intIndex = 0;
                             // 测试写信息
                             context.Response.Write(GxmlXmlNode.SelectSingleNode("pluginLabel").InnerText + "--" + xnl.Count + "--" + top + "--" + bottom + "--" + GxmlXmlNode.SelectSingleNode("TempletPath").InnerText + "--" + GxmlXmlNode.SelectSingleNode("WritePath").InnerText + "--");
                             foreach (XmlNode xn in xnl)   //遍历所有节点
                             {
                                 
-                                if (intGxml >= top && intGxml <= bottom)
+                                if (intIndex >= top && intIndex <= bottom)
                                 {
                                     if (xn.SelectSingleNode("image").InnerText == "")
                                     {
@@ -101,7 +101,7 @@ namespace GXML
                                     }
                                     
                                 }
-                                intGxml++;
+                                intIndex++;
                             }
                             // 替换文章默认列表编码
                             System.IO.File.WriteAllText(context.Server.MapPath(GxmlXmlNode.SelectSingleNode("WritePath").InnerText), sbInsert.ToString(), System.Text.Encoding.GetEncoding(gxmlTempletEncoding));
@@ -116,7 +116,7 @@ namespace GXML
                     //跳转地址
                     if (context.Request.QueryString["classs"] != null)
                     {
-                        context.Response.Redirect("Gmpagelist.ashx?page=" + context.Request.QueryString["page"] + "&classs=" + context.Request.QueryString["classs"] + "");
+                        context.Response.Redirect("Gmpagelist.ashx?page=" + context.Request.QueryString["page"] + "&classs=" + context.Request.QueryString["classs"]);
                     }
                 }
                 catch (Exception ex)
