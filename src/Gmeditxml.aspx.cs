@@ -68,8 +68,7 @@ namespace GXML
             theXN["title"].AppendChild(objXMLDoc.CreateCDataSection(this.addtitle.Text.Trim()));
             theXN["image"].InnerText = "";
             theXN["image"].AppendChild(objXMLDoc.CreateCDataSection(this.imageurl.Text.Trim()));
-            HtmlTextArea txt = (HtmlTextArea)(this.Form.FindControl("addcontent"));
-            XmlCDataSection xmlcdtaviewcontent = objXMLDoc.CreateCDataSection(this.addcontent.Value);
+            XmlCDataSection contentCData = objXMLDoc.CreateCDataSection(this.addcontent.Value);
             if (string.IsNullOrEmpty(this.addtitle.Text) || string.IsNullOrEmpty(this.addcontent.Value))
             {
                 Response.Write("<script>alert('文章标题和内容不能为空!');window.location.href ='Gmaddxml.aspx'</script>");
@@ -77,7 +76,7 @@ namespace GXML
             else
             {
                 theXN["description"].InnerText = "";
-                theXN["description"].AppendChild(xmlcdtaviewcontent);
+                theXN["description"].AppendChild(contentCData);
                 objXMLDoc.Save(Server.MapPath(xmlPath));
 
                 Response.Write("<script>alert('文章修改成功!');window.location.href ='Gmindexlist.ashx?page=" + HttpUtility.JavaScriptStringEncode(Request.QueryString["page"]) + "&classs=" + HttpUtility.JavaScriptStringEncode(Request.QueryString["classid"]) + "'</script>");
