@@ -139,7 +139,7 @@ namespace GXML
                         {
                             if (record >= intFrom && record <= intTo)
                             {
-                                sbInsert.Append("<li style='padding-bottom:8px;border-bottom: 1px solid #ebebeb;line-height:18px;margin: 0 0 1em;'>[ID:" + xn.SelectSingleNode("id").InnerText + "] [标题:<a href='" + gxmlWritePath + "" + id + "/" + gxmlWriteName + xn.SelectSingleNode("id").InnerText + "." + gxmlWriteTypes + "'>"
+                                sbInsert.Append("<li style='padding-bottom:8px;border-bottom: 1px solid #ebebeb;line-height:18px;margin: 0 0 1em;'>[ID:" + xn.SelectSingleNode("id").InnerText + "] [标题:<a href='" + gxmlWritePath + id + "/" + gxmlWriteName + xn.SelectSingleNode("id").InnerText + "." + gxmlWriteTypes + "'>"
                                 + xn.SelectSingleNode("title").InnerText
                                 + "</a>] [<a href='Gmeditxml.aspx?aid="
                                 + xn.SelectSingleNode("id").InnerText + "&page=" + currentPage + "&classid=" + id
