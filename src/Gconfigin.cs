@@ -65,7 +65,6 @@ namespace GXML
                         if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode["classname"].InnerText = context.Request.Form["classname"];
                         MyDocument.Save(context.Server.MapPath("plugin/class.xml"));
-                        String GxmlDataPath = ConfigurationManager.AppSettings["GxmlDataPath"].ToString();
                         String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();
                         String GxmlWritePath = ConfigurationManager.AppSettings["GxmlWritePath"].ToString() + "/";
                         String GxmlWriteTypes = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString();
@@ -84,8 +83,8 @@ namespace GXML
                             classs.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(MyNode2.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/classoption.html"), "<select name=\"classs\" id=\"classs\"><option value=\"\">请选择分类</option>" + classoption.ToString() + "</select>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), "" + navigation.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/classs.html"), "" + classs.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), navigation.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/classs.html"), classs.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         String plugin = context.Server.MapPath("plugin/plugin.xml");
                         System.IO.File.WriteAllText(plugin, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plugins>" + System.IO.File.ReadAllText(context.Server.MapPath("plugin/plugin.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/classs.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/diyins.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + "</plugins>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         context.Response.Write("<script>alert('分类修改成功!');window.location.href ='Gmclasslist.aspx'</script>");
@@ -102,7 +101,6 @@ namespace GXML
                         if (MyNode == null) { context.Response.Write("<script>alert('错误，数据不存在!');window.history.back(-1);</script>"); return; }
                         MyNode.ParentNode.RemoveChild(MyNode);
                         MyDocument.Save(context.Server.MapPath("plugin/class.xml"));
-                        String GxmlDataPath = ConfigurationManager.AppSettings["GxmlDataPath"].ToString();
                         String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();
                         String GxmlWritePath = ConfigurationManager.AppSettings["GxmlWritePath"].ToString() + "/";
                         String GxmlWriteTypes = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString();
@@ -121,8 +119,8 @@ namespace GXML
                             classs.Append("<plugin><pluginName>" + System.Security.SecurityElement.Escape(MyNode2.SelectSingleNode("classname").InnerText) + "</pluginName><pluginPath>plugin/class" + MyNode2.SelectSingleNode("classid").InnerText + ".html</pluginPath><pluginLabel>$分类" + MyNode2.SelectSingleNode("classid").InnerText + "$</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
                         System.IO.File.WriteAllText(context.Server.MapPath("plugin/classoption.html"), "<select name=\"classs\" id=\"classs\"><option value=\"\">请选择分类</option>" + classoption.ToString() + "</select>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), "" + navigation.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/classs.html"), "" + classs.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/navigation.html"), navigation.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/classs.html"), classs.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         String plugin = context.Server.MapPath("plugin/plugin.xml");
                         System.IO.File.WriteAllText(plugin, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plugins>" + System.IO.File.ReadAllText(context.Server.MapPath("plugin/plugin.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/classs.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/diyins.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + "</plugins>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         context.Response.Write("<script>alert('删除分类成功!');window.location.href ='Gmclasslist.aspx'</script>");
@@ -132,8 +130,6 @@ namespace GXML
                 {
                     if (context.Request.QueryString["classid"] != null)
                     {
-                        String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();
-                        String GxmlTempletPath = ConfigurationManager.AppSettings["GxmlTempletPath"].ToString();
                         String GxmlDataPath = ConfigurationManager.AppSettings["GxmlDataPath"].ToString() + "/XmlData" + context.Request.QueryString["classid"] + ".xml";
                         String GxmlWritePath = ConfigurationManager.AppSettings["GxmlWritePath"].ToString() + "/" + context.Request.QueryString["classid"];
                         String GxmlWriteName = ConfigurationManager.AppSettings["GxmlWriteName"].ToString();
@@ -171,7 +167,6 @@ namespace GXML
                         MyNode["Cnumber"].InnerText = context.Request.Form["Cnumber"];
                         MyDocument.Save(context.Server.MapPath("plugin/diyin.xml"));
                         String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();
-                        String GxmlWriteTypes = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString();
                         //生成文件
                         StringBuilder diyins = new StringBuilder("");
 
@@ -182,7 +177,7 @@ namespace GXML
                         {
                             diyins.Append("<plugin><pluginName>自定义分类调用" + MyNode2.SelectSingleNode("diyinid").InnerText + "</pluginName><pluginPath>" + MyNode2.SelectSingleNode("WritePath").InnerText + "</pluginPath><pluginLabel>" + MyNode2.SelectSingleNode("pluginLabel").InnerText + "</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/diyins.html"), "" + diyins.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/diyins.html"), diyins.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         String plugin = context.Server.MapPath("plugin/plugin.xml");
                         System.IO.File.WriteAllText(plugin, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plugins>" + System.IO.File.ReadAllText(context.Server.MapPath("plugin/plugin.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/classs.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/diyins.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + "</plugins>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         context.Response.Write("<script>alert('修改成功!');window.location.href ='Gdiyins.aspx'</script>");
@@ -200,7 +195,6 @@ namespace GXML
                         MyNode.ParentNode.RemoveChild(MyNode);
                         MyDocument.Save(context.Server.MapPath("plugin/diyin.xml"));
                         String GxmlTempletEncoding = ConfigurationManager.AppSettings["GxmlTempletEncoding"].ToString();
-                        String GxmlWriteTypes = ConfigurationManager.AppSettings["GxmlWriteTypes"].ToString();
                         //生成文件
                         StringBuilder diyins = new StringBuilder("");
 
@@ -211,7 +205,7 @@ namespace GXML
                         {
                             diyins.Append("<plugin><pluginName>自定义分类调用" + MyNode2.SelectSingleNode("diyinid").InnerText + "</pluginName><pluginPath>" + MyNode2.SelectSingleNode("WritePath").InnerText + "</pluginPath><pluginLabel>" + MyNode2.SelectSingleNode("pluginLabel").InnerText + "</pluginLabel><pluginVer>N/A</pluginVer></plugin>");
                         }
-                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/diyins.html"), "" + diyins.ToString() + "", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
+                        System.IO.File.WriteAllText(context.Server.MapPath("plugin/diyins.html"), diyins.ToString(), System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         String plugin = context.Server.MapPath("plugin/plugin.xml");
                         System.IO.File.WriteAllText(plugin, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><plugins>" + System.IO.File.ReadAllText(context.Server.MapPath("plugin/plugin.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/classs.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + System.IO.File.ReadAllText(context.Server.MapPath("plugin/diyins.html"), System.Text.Encoding.GetEncoding(GxmlTempletEncoding)) + "</plugins>", System.Text.Encoding.GetEncoding(GxmlTempletEncoding));
                         context.Response.Write("<script>alert('删除成功!');window.location.href ='Gdiyins.aspx'</script>");
