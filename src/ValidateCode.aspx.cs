@@ -15,11 +15,11 @@ namespace GXML
         private int letterHeight = 22;                    // 单个字符的高度
         private int letterCount = 4;                      // 验证码包括的字符个数
 
-        private char[] chars = "0123456789".ToCharArray();  // 字符样式管理器
+        private char[] chars = "0123456789".ToCharArray();  // 验证码可用的字符
         private string[] fonts = { "Arial", "Georgia" }; // 可选字体，
 
-        private const double PI = 3.1415926535897932384626433832795;
-        private const double PI2 = 6.283185307179586476925286766559;
+        private const double PI = Math.PI;
+        private const double PI2 = 2 * Math.PI;
         protected void Page_Load(object sender, EventArgs e)
         {
             // 可以使用一般处理程序（Handler）进行处理,提高性能
@@ -116,19 +116,17 @@ namespace GXML
             new SolidBrush(System.Drawing.Color.White)
             , 0, 0, destBmp.Width, destBmp.Height);
             graph.Dispose();
-            double dBaseAxisLen = bXDir ? (double)destBmp.Height : (double)destBmp.Width;
+            double dBaseAxisLen = bXDir ? destBmp.Height : destBmp.Width;
             for (int i = 0; i < destBmp.Width; i++)
             {
                 for (int j = 0; j < destBmp.Height; j++)
                 {
-                    double dx = 0;
-                    dx = bXDir ? (PI2 * (double)j) / dBaseAxisLen : (PI2 * (double)i) / dBaseAxisLen;
+                    double dx = bXDir ? PI2 * j / dBaseAxisLen : PI2 * i / dBaseAxisLen;
                     dx += dPhase;
                     double dy = Math.Sin(dx);
                     // 取得当前点的颜色
-                    int nOldX = 0, nOldY = 0;
-                    nOldX = bXDir ? i + (int)(dy * dMultValue) : i;
-                    nOldY = bXDir ? j : j + (int)(dy * dMultValue);
+                    int nOldX = bXDir ? i + (int)(dy * dMultValue) : i;
+                    int nOldY = bXDir ? j : j + (int)(dy * dMultValue);
 
                     System.Drawing.Color color = srcBmp.GetPixel(i, j);
                     if (nOldX >= 0 && nOldX < destBmp.Width
@@ -148,7 +146,7 @@ namespace GXML
 
         {
             Random RandomNum_First = new Random((int)DateTime.Now.Ticks);
-            //  System.Threading.Thread.Sleep()方法将 当前线程阻止指定的毫秒数。这儿使用随机数，which起到务实的作用，怕一个数字产生重复。
+            //  System.Threading.Thread.Sleep()方法将 当前线程阻止指定的毫秒数。这儿阻止随机的毫秒数，怕两个随机种子相同而产生重复的数字。
             System.Threading.Thread.Sleep(RandomNum_First.Next(50));
             Random RandomNum_Sencond = new Random((int)DateTime.Now.Ticks);
 
