@@ -22,14 +22,13 @@ namespace GXML
             else
             {
                 String WritePath = ConfigurationManager.AppSettings["GxmlWritePath"].ToString();
-                String PostPath = context.Request.Path.Substring(0, context.Request.Path.LastIndexOf("/") + 1);
-                String root_Path = WritePath + "/picfile/";
+                String root_VirtualPath = WritePath + "/picfile/";
                 String root_Url = WritePath + "/picfile/";
                 string ext_name = "gif,jpg,jpeg,png,bmp";
 
                 String current_path, current_url, current_dir_path, moveup_dir_path;
                 String root_path;
-                root_path = context.Server.MapPath(root_Path);
+                root_path = context.Server.MapPath(root_VirtualPath);
 
                 String dir_name = context.Request.QueryString["dir"];
                 if (!string.IsNullOrEmpty(dir_name))
